@@ -8,7 +8,7 @@ namespace SearchEverything
     /// <summary>
     /// The id also names the Harmony instance below, so the two must stay equal.
     /// </summary>
-    [BepInPlugin("ralletro.SearchEverything", "SearchEverything", "1.0.1")]
+    [BepInPlugin(MyPluginInfo.PLUGIN_GUID, MyPluginInfo.PLUGIN_NAME, MyPluginInfo.PLUGIN_VERSION)]
     public class Plugin : BaseUnityPlugin
     {
         private void Awake()
@@ -16,7 +16,7 @@ namespace SearchEverything
             Settings.Bind(Config);
             // If patching fails the components are not added, so nothing runs against unpatched
             // game code.
-            if (!SafePatching.PatchAll(new Harmony("ralletro.SearchEverything"), Logger)) return;
+            if (!SafePatching.PatchAll(new Harmony(MyPluginInfo.PLUGIN_GUID), Logger)) return;
 
             gameObject.AddComponent<Finder>();
             gameObject.AddComponent<Markers>();

@@ -39,7 +39,7 @@ internal static class SafePatching
 
         // All or nothing: the patches that did succeed are removed too, so the mod never runs half
         // patched.
-        harmony.UnpatchSelf();
+        harmony.UnpatchAll(harmony.Id);
 
         string message = $"{ModInfo.Name} is turned off: this game version changed something it relies on ({string.Join(", ", failed)}). " +
                          $"Check for an update to {ModInfo.Name}.";
