@@ -50,7 +50,7 @@ internal static class Game
 
     public static List<string> Recipes => InventoryGui.instance.m_recipeRows.Select(r => r.m_item.name).ToList();
 
-    public static Transform Finder => GameObject.Find("SearchEverything_Finder").transform;
+    public static Transform Finder => GameObject.Find("GUI").transform.Find("SearchEverything_Finder");
 
     /// <summary>The nearby window's rows, name and detail.</summary>
     public static List<string> Rows => Enumerable.Range(0, 10).Select(i => Finder.Find("Panel/Row" + i))
