@@ -10,14 +10,6 @@ namespace SearchEverything.Tests;
 
 public class FinderTests
 {
-    private static void Open(string query = "")
-    {
-        Host.Frame(KeyCode.LeftControl, KeyCode.K);
-        Host.Frame();
-        Input.Type(query);
-        Host.Frame();
-    }
-
     private static string Selected => Enumerable.Range(0, 10).Select(i => Game.Finder.Find("Panel/Row" + i))
         .Where(row => row.gameObject.activeSelf && row.GetComponent<Image>().color.a > 0.2f)
         .Select(row => row.Find("Name").GetComponent<TMPro.TMP_Text>().text).Single();
@@ -27,7 +19,7 @@ public class FinderTests
     {
         Game.Start();
 
-        Open("bronze");
+        Game.OpenFinder("bronze");
         Assert.Equal(["Bronze ×8  ·  2 chests  ·  10 m", "Bronze axe ×1  ·  1 chest  ·  10 m"], Game.Rows);
         Host.Frame(KeyCode.Return);
 
@@ -60,7 +52,7 @@ public class FinderTests
         Chest("Unloaded", new Vector3(1f, 0f, 1f), null, go => go.GetComponent<ZNetView>().m_valid = false);
         string[] Found() => NearbyChests.Found.Select(f => Matcher.Localize(f.chest.GetInventory().GetName())).OrderBy(n => n).ToArray();
 
-        Open("stone");
+        Game.OpenFinder("stone");
         Assert.Equal(["Cart", "Near the camera", "On a ship", "Private of mine", "Reinforced chest", "Unguarded under a ward", "Wood chest"], Found());
         Assert.Equal("7 chests within 64 m", Game.Text("Panel/Status"));
 
@@ -76,7 +68,7 @@ public class FinderTests
     {
         Game.Start();
 
-        Open("co");
+        Game.OpenFinder("co");
         Assert.Equal(["Cooked boar meat ×3  ·  1 chest  ·  10 m", "Copper ×10  ·  1 chest  ·  16 m", "Minor healing mead ×2  ·  1 chest  ·  16 m"], Game.Rows);
         Input.Type("\b\bwood");
         Host.Frame(KeyCode.RightArrow);
@@ -89,7 +81,7 @@ public class FinderTests
     public void TheSelectionFollowsItsRowAcrossARescanAndScrollingStaysInBounds()
     {
         var world = Game.Start();
-        Open();
+        Game.OpenFinder();
         Game.Frames(3, KeyCode.DownArrow);
         Assert.Equal("Copper", Selected);
 
@@ -124,7 +116,7 @@ public class FinderTests
     public void AnEmptyListSaysWhy()
     {
         var world = Game.Start();
-        Open("zzz");
+        Game.OpenFinder("zzz");
         Assert.Equal("Nothing in nearby chests matches", Game.Text("Panel/Empty"));
 
         Input.Type("\b\b\b");
@@ -142,17 +134,17 @@ public class FinderTests
     public void EscapeOrAClickOutsideClosesAndAClickOnARowMarks()
     {
         Game.Start();
-        Open();
+        Game.OpenFinder();
         Host.Frame(KeyCode.Escape);
         Assert.False(Game.Finder.gameObject.activeSelf);
 
         Game.Frames(2);
-        Open();
+        Game.OpenFinder();
         Input.Click(new Vector2(5f, 5f));
         Assert.False(Game.Finder.gameObject.activeSelf);
 
         Game.Frames(2);
-        Open();
+        Game.OpenFinder();
         Host.Click(Game.Finder.Find("Panel/Row0").gameObject);
         Assert.False(Game.Finder.gameObject.activeSelf);
         Assert.Equal(2, Markers.Count);

@@ -43,6 +43,15 @@ internal static class Game
         Host.Frame();
     }
 
+    /// <summary>Ctrl+K, then typing once the box has the focus.</summary>
+    public static void OpenFinder(string query = "")
+    {
+        Host.Frame(KeyCode.LeftControl, KeyCode.K);
+        Host.Frame();
+        Input.Type(query);
+        Host.Frame();
+    }
+
     public static void Frames(int count, params KeyCode[] keys)
     {
         for (int i = 0; i < count; i++) Host.Frame(keys);
