@@ -100,12 +100,18 @@ Host.Frame(KeyCode.Escape);
 Host.Frame();
 Host.Frame(KeyCode.Escape);
 
+// The chest whose point on the screen the marker stands at.
+string Under(RectTransform marker) => new[] { world.WoodChest, world.Reinforced, world.Cart }.OrderBy(chest =>
+    ((Vector2)Camera.main!.WorldToScreenPoint(chest.transform.position + Vector3.up * 1.4f)
+     - new Vector2(Screen.width / 2f, Screen.height / 2f) - marker.anchoredPosition).magnitude)
+    .Select(chest => Localization.instance.Localize(chest.GetInventory().GetName())).First();
+
 void Markers(string when)
 {
     var layer = GameObject.Find("SearchEverything_Markers").transform;
     System.Console.WriteLine(when + ":");
     foreach (Transform marker in layer)
-        System.Console.WriteLine($"    marker at {((RectTransform)marker).anchoredPosition}, shown {marker.gameObject.activeSelf}, {Host.Texts(marker).FirstOrDefault()}");
+        System.Console.WriteLine($"    over the {Under((RectTransform)marker)}: shown {marker.gameObject.activeSelf}, {Host.Texts(marker).FirstOrDefault()}");
 }
 
 Say("Markers over the marked chests");
