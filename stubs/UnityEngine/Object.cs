@@ -112,8 +112,6 @@ namespace UnityEngine
 
         public Transform transform { get; }
 
-        public GameObject() : this("New Game Object") { }
-
         public GameObject(string name, params Type[] components)
             : this(name, components.Contains(typeof(RectTransform)) ? new RectTransform() : new Transform())
         {
@@ -220,7 +218,6 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static void Log(object message) => System.Console.WriteLine(message);
         public static void LogException(Exception e) => System.Console.WriteLine("Exception: " + e);
     }
 

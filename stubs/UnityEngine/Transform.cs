@@ -15,8 +15,7 @@ namespace UnityEngine
         public Vector3 localScale = Vector3.one;
         public Vector3 forward = Vector3.forward;
 
-        public Transform parent { get => m_parent; set => SetParent(value); }
-        public int childCount => m_children.Count;
+        public Transform parent => m_parent;
 
         // A UI rectangle's position is its pivot's point on the screen.
         public Vector3 position
@@ -24,8 +23,6 @@ namespace UnityEngine
             get => this is RectTransform rect ? rect.ScreenPivot : m_parent ? m_parent.position + localPosition : localPosition;
             set => localPosition = m_parent ? value - m_parent.position : value;
         }
-
-        public void SetParent(Transform parent) => SetParent(parent, true);
 
         public void SetParent(Transform parent, bool worldPositionStays)
         {
@@ -37,8 +34,6 @@ namespace UnityEngine
             if (worldPositionStays) position = world;
             if (was != gameObject.activeInHierarchy) Engine.Activate(gameObject, !was);
         }
-
-        public Transform GetChild(int index) => m_children[index];
 
         /// <summary>A child by name, or by a path of names joined with '/'.</summary>
         public Transform Find(string path)

@@ -73,7 +73,6 @@ public class Piece : MonoBehaviour
     public class Requirement
     {
         public ItemDrop m_resItem;
-        public int m_amount = 1;
     }
 
     /// <summary>The id of the player who built it; 0 for a piece the world made.</summary>
