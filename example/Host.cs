@@ -16,7 +16,7 @@ public static class Host
 {
     public static string GameFolder { get; private set; } = "";
 
-    public static string ConfigFile => Path.Combine(GameFolder, "BepInEx", "config", "ralletro.SearchEverything.cfg");
+    public static string ConfigFile(string gameFolder) => Path.Combine(gameFolder, "BepInEx", "config", "ralletro.SearchEverything.cfg");
 
     /// <summary>Loads the plug-in before the game builds its screens, as the game does.</summary>
     public static void Start(string gameFolder, string pluginDll)

@@ -11,7 +11,7 @@ void Say(string text) => System.Console.WriteLine("\n>>> " + text);
 void Show(string what, Transform root) => System.Console.WriteLine(what + ":\n    " + string.Join("\n    ", Host.Texts(root)));
 
 // The example's settings file turns the layout log on, the first time.
-string config = Path.Combine(game, "BepInEx", "config", "ralletro.SearchEverything.cfg");
+string config = Host.ConfigFile(game);
 if (!File.Exists(config))
 {
     Directory.CreateDirectory(Path.GetDirectoryName(config)!);

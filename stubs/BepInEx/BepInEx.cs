@@ -55,7 +55,8 @@ namespace BepInEx.Bootstrap
         {
             Paths.GameRootPath = Path.GetFullPath(gameRoot);
             Directory.CreateDirectory(Paths.PluginPath);
-            Logger.CreateLogSource("BepInEx").LogMessage("Chainloader started");
+            var log = Logger.CreateLogSource("BepInEx");
+            log.LogMessage("Chainloader started");
             ManagerObject = new GameObject("BepInEx_Manager");
             UnityEngine.Object.DontDestroyOnLoad(ManagerObject);
             foreach (string dll in Directory.GetFiles(Paths.PluginPath, "*.dll").OrderBy(f => f))
@@ -63,7 +64,7 @@ namespace BepInEx.Bootstrap
                              .Where(t => typeof(BaseUnityPlugin).IsAssignableFrom(t) && t.GetCustomAttribute<BepInPlugin>() != null))
                 {
                     var info = type.GetCustomAttribute<BepInPlugin>();
-                    Logger.CreateLogSource("BepInEx").LogInfo($"Loading [{info.Name} {info.Version}]");
+                    log.LogInfo($"Loading [{info.Name} {info.Version}]");
                     ManagerObject.AddComponent(type);
                 }
         }

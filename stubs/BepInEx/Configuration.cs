@@ -42,12 +42,13 @@ namespace BepInEx.Configuration
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription description)
         {
-            var entry = new ConfigEntry<T>(this, section, key, defaultValue, description);
+            T value = defaultValue;
             if (m_read.TryGetValue((section, key), out string text))
             {
-                try { entry.SetSerialized(text); }
+                try { value = (T)ConfigEntryBase.Parse(text, typeof(T)); }
                 catch (Exception) { Logging.Logger.CreateLogSource("BepInEx").LogWarning($"{key}: can't read \"{text}\"; the default is kept"); }
             }
+            var entry = new ConfigEntry<T>(this, section, key, defaultValue, value, description);
             m_entries.Add(entry);
             Save();
             return entry;
@@ -104,7 +105,7 @@ namespace BepInEx.Configuration
         public string Key { get; } = key;
         public object DefaultValue { get; } = defaultValue;
         public ConfigDescription Description { get; } = description;
-        public abstract object BoxedValue { get; set; }
+        public abstract object BoxedValue { get; }
 
         internal static string Serialize(object value) => value switch
         {
@@ -113,13 +114,10 @@ namespace BepInEx.Configuration
             _ => value.ToString(),
         };
 
-        internal void SetSerialized(string text)
-        {
-            Type type = DefaultValue.GetType();
-            BoxedValue = type == typeof(KeyboardShortcut) ? KeyboardShortcut.Deserialize(text)
-                : type == typeof(bool) ? bool.Parse(text)
-                : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
-        }
+        internal static object Parse(string text, Type type) =>
+            type == typeof(KeyboardShortcut) ? KeyboardShortcut.Deserialize(text)
+            : type == typeof(bool) ? bool.Parse(text)
+            : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
     }
 
     public sealed class ConfigEntry<T> : ConfigEntryBase
@@ -128,8 +126,9 @@ namespace BepInEx.Configuration
 
         public event EventHandler SettingChanged;
 
-        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, ConfigDescription description)
-            : base(file, section, key, defaultValue, description) => m_value = Clamped(defaultValue);
+        // Starts with the file's value, or the default; only a later change raises the events.
+        internal ConfigEntry(ConfigFile file, string section, string key, T defaultValue, T value, ConfigDescription description)
+            : base(file, section, key, defaultValue, description) => m_value = Clamped(value);
 
         public T Value
         {
@@ -144,7 +143,7 @@ namespace BepInEx.Configuration
             }
         }
 
-        public override object BoxedValue { get => Value; set => Value = (T)value; }
+        public override object BoxedValue => Value;
 
         private T Clamped(T value) => Description.AcceptableValues == null ? value : (T)Description.AcceptableValues.Clamp(value);
     }

@@ -18,7 +18,7 @@ internal static class Game
     {
         new Harmony("tests").UnpatchAll();
         string folder = Path.Combine(Path.GetTempPath(), "SearchEverything.Tests", Guid.NewGuid().ToString("N"));
-        string file = Path.Combine(folder, "BepInEx", "config", "ralletro.SearchEverything.cfg");
+        string file = Host.ConfigFile(folder);
         Directory.CreateDirectory(Path.GetDirectoryName(file)!);
         File.WriteAllText(file, config);
         Host.Start(folder, typeof(Matcher).Assembly.Location);

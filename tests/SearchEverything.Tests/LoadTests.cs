@@ -88,7 +88,7 @@ public class LoadTests
         Assert.False(GameObject.Find("SearchEverything_Finder"));
         Host.Frame(KeyCode.LeftControl, KeyCode.J);
         Assert.True(GameObject.Find("SearchEverything_Finder"));
-        string file = File.ReadAllText(Example.Host.ConfigFile);
+        string file = File.ReadAllText(Example.Host.ConfigFile(Example.Host.GameFolder));
         Assert.Contains("Range = 250", file);
         Assert.Contains("## Seconds a chest stays marked.", file);
         Assert.Contains("# Default value: LeftControl + LeftShift + K\nDismiss key = LeftControl + LeftShift + K", file);
@@ -96,6 +96,6 @@ public class LoadTests
         int version = Settings.Version;
         Settings.ChestSearch.Value = false;
         Assert.Equal(version + 1, Settings.Version);
-        Assert.Contains("Chest search = false", File.ReadAllText(Example.Host.ConfigFile));
+        Assert.Contains("Chest search = false", File.ReadAllText(Example.Host.ConfigFile(Example.Host.GameFolder)));
     }
 }
