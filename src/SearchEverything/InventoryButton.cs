@@ -9,6 +9,7 @@ namespace SearchEverything
     internal static class InventoryButton
     {
         private static Button? s_button;
+        private static EventHandler? s_keyChanged;
 
         public static void Update(InventoryGui gui)
         {
@@ -72,12 +73,14 @@ namespace SearchEverything
                 new Vector2(1, 1), new Vector2(1, 0), new Vector2(0, 4), new Vector2(190, 32));
             SearchField.LogLayout("Nearby search button", gameObject.transform as RectTransform);
 
-            // Keeps the label in step with a rebound finder key; the handler is added once per
-            // created button.
-            Settings.FinderKey.SettingChanged += (_, _) =>
+            // Keeps the label in step with a rebound finder key; the last button's handler is
+            // removed first, so a rebuilt screen leaves only the new one.
+            Settings.FinderKey.SettingChanged -= s_keyChanged;
+            s_keyChanged = (_, _) =>
             {
                 if (text) text!.text = $"Search chests ({Settings.FinderKey.Value})";
             };
+            Settings.FinderKey.SettingChanged += s_keyChanged;
             return button;
         }
     }
