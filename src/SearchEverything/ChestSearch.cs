@@ -22,7 +22,7 @@ namespace SearchEverything
             {
                 // The field is cleared before it is hidden, so reopening a chest never dims slots
                 // with old words.
-                if ((bool)s_field && s_field.gameObject.activeSelf) { Clear(); s_field.gameObject.SetActive(false); }
+                if (s_field && s_field.gameObject.activeSelf) { Clear(); s_field.gameObject.SetActive(false); }
                 ShowName(gui, true);
                 s_container = null;
                 return;

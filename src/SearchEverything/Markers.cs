@@ -94,7 +94,7 @@ namespace SearchEverything
             // Overlay canvases convert screen points with no camera; others need the canvas
             // camera.
             var worldSpace = s_canvas!.renderMode != RenderMode.ScreenSpaceOverlay;
-            var eventCamera = worldSpace ? s_canvas!.worldCamera : (Camera?)null;
+            var eventCamera = worldSpace ? s_canvas!.worldCamera : null;
             // Scale swings between 0.94 and 1.06, about 0.64 cycles a second.
             var pulse = 1f + 0.06f * Mathf.Sin(Time.time * 4f);
             foreach (var marker in s_markers)
