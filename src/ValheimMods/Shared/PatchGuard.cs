@@ -36,7 +36,7 @@ internal static class PatchGuard
 
     private static bool FromThisMod(Exception exception)
     {
-        System.Reflection.Assembly own = typeof(PatchGuard).Assembly;
+        Assembly own = typeof(PatchGuard).Assembly;
 
         // the failure may be wrapped in other exceptions
         for (Exception? e = exception; e != null; e = e.InnerException)

@@ -17,7 +17,7 @@ internal static class SafePatching
     public static bool PatchAll(Harmony harmony, ManualLogSource log)
     {
         var failed = new List<string>();
-        foreach (System.Type type in AccessTools.GetTypesFromAssembly(typeof(SafePatching).Assembly))
+        foreach (Type type in AccessTools.GetTypesFromAssembly(typeof(SafePatching).Assembly))
         {
             try
             {
