@@ -79,8 +79,7 @@ internal static class SearchField
             field.textViewport.offsetMax = new Vector2(-10f, -2f);
         }
 
-        var texts = new TMP_Text?[] { field.textComponent, field.placeholder as TMP_Text };
-        foreach (TMP_Text? text in texts)
+        foreach (TMP_Text? text in new[] { field.textComponent, field.placeholder as TMP_Text })
         {
             if (text)
             {
